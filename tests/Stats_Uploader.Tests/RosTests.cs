@@ -95,18 +95,22 @@ namespace Stats_Uploader.Tests
         }
 
         [Fact]
-        public void ReadInXml_MultihashStringDefaultAndCommas()
+        public void ReadInXml_MultihashDefaultsAndCommas()
         {
             string[][] rows = Convert(
                 "<stat Name=\"BASE\" Multihash=\"_PART\" Type=\"int\" profile=\"true\"/>" +
                 "<stat Name=\"TITLE\" Type=\"string\" profile=\"true\" Default=\"hello\"/>" +
                 "<stat Name=\"EMPTY_TITLE\" Type=\"string\" profile=\"true\" Default=\"0\"/>" +
-                "<stat Name=\"NOTE\" Type=\"int\" profile=\"true\" UserData=\"x,y\" Comment=\"c,d\"/>");
+                "<stat Name=\"NOTE\" Type=\"int\" profile=\"true\" UserData=\"x,y\" Comment=\"c,d\"/>" +
+                "<stat Name=\"DONE\" Type=\"bool\" profile=\"true\" Default=\"true\"/>" +
+                "<stat Name=\"FAILED\" Type=\"bool\" profile=\"true\" Default=\"false\"/>" +
+                "<stat Name=\"SEEN\" Type=\"bool\" profile=\"true\" Default=\"1\"/>");
 
             Assert.Equal(SignedHash("_PART", atString.atStringHash("BASE", 0)).ToString(), Row(rows, "BASE_PART")[0]);
             Assert.Equal(SignedHash("hello", 0).ToString(), Row(rows, "TITLE")[4]);
             Assert.Equal("0", Row(rows, "EMPTY_TITLE")[4]);
             Assert.Equal(new[] { "x;y", "c;d" }, Row(rows, "NOTE").Skip(9));
+            Assert.Equal(new[] { "1", "0", "1" }, new[] { "DONE", "FAILED", "SEEN" }.Select(name => Row(rows, name)[4]));
         }
     }
 }

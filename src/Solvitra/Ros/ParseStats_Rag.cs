@@ -420,9 +420,9 @@ namespace Solvitra.Ros
                         }
                         else if (type.ToUpper().Equals("BOOL", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            // The literal defaults "true" and "false" both become "0". Any other
+                            // The literal default "true" becomes "1" and "false" becomes "0". Any other
                             // bool default passes through as written.
-                            stat2.DefaultValue = (defaultValue.ToUpper().Equals("FALSE") || defaultValue.ToUpper().Equals("TRUE")) ? "0" : defaultValue;
+                            stat2.DefaultValue = defaultValue.ToUpper().Equals("FALSE") ? "0" : defaultValue.ToUpper().Equals("TRUE") ? "1" : defaultValue;
                         }
 
                         stat2.MaxVelocitySeconds = maxVelocitySeconds;
