@@ -12,10 +12,9 @@ namespace Stats_Uploader
             try 
             {
                 // Expects exactly four positional arguments: input1, input2, output and platform.
-                // The usage text shows "-in"/"-out" flags, but they are not parsed.
                 if (args.Length != 4)
                 {
-                    Console.Write("\n Usage: -in <stats_file_name.xml> -in <stats_file_name.xml> -out <profile_stats_filename.csv>");
+                    Console.Write("\n Usage: <stats_file_name.xml> <stats_file_name.xml> <profile_stats_filename.csv> <platform>");
                     return;
                 }
                 else if (File.Exists(args[0].ToString()) || File.Exists(args[1].ToString()))

@@ -73,6 +73,9 @@ namespace Stats_Uploader.Tests
             string output = RunMain(input, input, csv);
 
             Assert.Contains("Usage:", output);
+            Assert.Contains("<platform>", output);
+            Assert.DoesNotContain("-in ", output);
+            Assert.DoesNotContain("-out ", output);
             Assert.False(File.Exists(csv));
         }
 
