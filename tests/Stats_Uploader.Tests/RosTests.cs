@@ -62,12 +62,14 @@ namespace Stats_Uploader.Tests
                 "<stat Name=\"ONLINE\" Type=\"int\" profile=\"true\" online=\"true\"/>" +
                 "<stat Name=\"MPPLY_KILLS\" Type=\"int\" profile=\"true\" online=\"true\"/>" +
                 "<stat Name=\"MPGEN_CASH\" Type=\"int\" profile=\"true\" online=\"true\"/>" +
+                "<stat Name=\"MPPLY\" Type=\"int\" profile=\"true\" online=\"true\"/>" +
                 "<stat Name=\"OFFLINE\" Type=\"int\" profile=\"true\"/>" +
                 "<stat Name=\"GIVEN\" Type=\"int\" profile=\"true\" online=\"true\" Group=\"4\"/>");
 
             Assert.Equal("0", Row(rows, "ONLINE")[3]);
             Assert.Equal("6", Row(rows, "MPPLY_KILLS")[3]);
             Assert.Equal("7", Row(rows, "MPGEN_CASH")[3]);
+            Assert.Equal("0", Row(rows, "MPPLY")[3]);
             Assert.Equal("8", Row(rows, "OFFLINE")[3]);
             Assert.Equal("4", Row(rows, "GIVEN")[3]);
         }

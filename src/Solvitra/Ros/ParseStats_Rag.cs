@@ -451,18 +451,11 @@ namespace Solvitra.Ros
                                     //the csvserver because client can't find the stat when serializing global data 
                                     //during the load character sequence
                                     stat2.Group = 0.ToString();
-                                    // The per-char checks stop at the first mismatch, but a name
-                                    // shorter than the prefix that still matches up to its end
-                                    // throws IndexOutOfRange.
-                                    if (stat2.Name[0] == 'M' && stat2.Name[1] == 'P' && 
-                                        stat2.Name[2] == 'P' && stat2.Name[3] == 'L' && 
-                                        stat2.Name[4] == 'Y' && stat2.Name[5] == '_')
+                                    if (stat2.Name.StartsWith("MPPLY_", StringComparison.Ordinal))
                                     {
                                         stat2.Group = 6.ToString();
                                     }
-                                    else if (stat2.Name[0] == 'M' && stat2.Name[1] == 'P' && 
-                                             stat2.Name[2] == 'G' && stat2.Name[3] == 'E' &&
-                                             stat2.Name[4] == 'N' && stat2.Name[5] == '_')
+                                    else if (stat2.Name.StartsWith("MPGEN_", StringComparison.Ordinal))
                                     {
                                         stat2.Group = 7.ToString();
                                     }
