@@ -15,6 +15,7 @@ namespace Stats_Uploader
                 if (args.Length != 4)
                 {
                     Console.Write("\n Usage: <stats_file_name.xml> <stats_file_name.xml> <profile_stats_filename.csv> <platform>");
+                    Environment.ExitCode = 1;
                     return;
                 }
                 else if (File.Exists(args[0].ToString()) || File.Exists(args[1].ToString()))
@@ -48,13 +49,20 @@ namespace Stats_Uploader
                     //open file
                     FileInfo t = new FileInfo(args[2].ToString());
                     // CreateText overwrites any existing output file.
-                    StreamWriter writer = t.CreateText();
+                    using StreamWriter writer = t.CreateText();
 
                     //write the csv file with processed information
-                    stats.WriteToCsv(writer);
+                    if (!stats.WriteToCsv(writer))
+                    {
+                        throw new System.Exception("Error writing file " + args[2].ToString());
+                    }
                     
                     //close file
                     writer.Close();
+                }
+                else
+                {
+                    throw new System.Exception("No input file found " + args[0].ToString() + " " + args[1].ToString());
                 }
             }
 
@@ -63,6 +71,7 @@ namespace Stats_Uploader
                Console.Write("\n");
                Console.Write("\n");
                Console.Write("\n Error - " + e.ToString());
+               Environment.ExitCode = 1;
                return;
             }
         }

@@ -12,6 +12,8 @@ namespace Stats_Uploader.Tests
     public class ProgramTests
     {
         private readonly string dir = Directory.CreateTempSubdirectory().FullName;
+        // The process exit code Main set on its last run; RunMain puts the test host's back to 0.
+        private static int exitCode;
 
         private string WriteXml(string fileName, string stats)
         {
@@ -33,6 +35,8 @@ namespace Stats_Uploader.Tests
             finally
             {
                 Console.SetOut(console);
+                exitCode = Environment.ExitCode;
+                Environment.ExitCode = 0;
             }
             return output.ToString();
         }
@@ -49,6 +53,7 @@ namespace Stats_Uploader.Tests
             string csv = Path.Combine(dir, "out.csv");
 
             RunMain(first, second, csv, "PC");
+            Assert.Equal(0, exitCode);
 
             string[] lines = File.ReadAllLines(csv);
             Assert.Equal("Id,Name,Type,Group,Default,Min,Max,MaxVelocitySeconds,MaxVelocityDelta,UserData,Comment", lines[0]);
@@ -62,6 +67,11 @@ namespace Stats_Uploader.Tests
             lines = File.ReadAllLines(csv);
             Assert.Equal(2, lines.Length);
             Assert.StartsWith("-902917054,A,", lines[1]);
+
+            string none = Path.Combine(dir, "none.csv");
+            RunMain(Path.Combine(dir, "missing.xml"), Path.Combine(dir, "missing.xml"), none, "PC");
+            Assert.Equal(1, exitCode);
+            Assert.False(File.Exists(none));
         }
 
         [Fact]
@@ -76,6 +86,7 @@ namespace Stats_Uploader.Tests
             Assert.Contains("<platform>", output);
             Assert.DoesNotContain("-in ", output);
             Assert.DoesNotContain("-out ", output);
+            Assert.Equal(1, exitCode);
             Assert.False(File.Exists(csv));
         }
 
@@ -88,6 +99,7 @@ namespace Stats_Uploader.Tests
             string output = RunMain(input, Path.Combine(dir, "missing.xml"), csv, "PC");
 
             Assert.Contains("Error parsing file " + input, output);
+            Assert.Equal(1, exitCode);
             Assert.False(File.Exists(csv));
         }
     }

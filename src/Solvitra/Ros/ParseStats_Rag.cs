@@ -329,7 +329,7 @@ namespace Solvitra.Ros
             
                 //Create the XmlDocument.
                 XmlDocument doc = new XmlDocument();
-                XmlTextReader reader = new XmlTextReader(xmlFile);
+                using XmlTextReader reader = new XmlTextReader(xmlFile);
                 // With no resolver, external DTDs and entities are not fetched while loading.
                 reader.XmlResolver = null;
                 doc.Load(reader);

@@ -115,10 +115,9 @@ namespace Solvitra.Ros
                 return initValue;
             }
 
-            // Reads four chars' worth of bytes as one uint and keeps looping while no byte is zero
-            // or at least 0x81. Any stop falls through to the per-char loop, so the result is the
-            // same.
-            while (!Convert.ToBoolean((*(uint*)str - 0x1010101) & 0x80808080))
+            // Hashes four chars at a time while none of the four is the terminator. Any stop falls
+            // through to the per-char loop, so the result is the same.
+            while (str[0] != 0 && str[1] != 0 && str[2] != 0 && str[3] != 0)
             {
                 initValue += g_NormalizeCaseAndSlash[*str++];
                 initValue += (initValue << 10);
