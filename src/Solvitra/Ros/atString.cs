@@ -60,8 +60,7 @@ namespace Solvitra.Ros
         public static unsafe uint atStringHash(string str, uint initValue)
         {
             // The terminator is appended because the hash loops stop only on a zero char.
-            char[] chr = new char[256];
-            chr = (str + '\0').ToCharArray();
+            char[] chr = (str + '\0').ToCharArray();
             fixed (char* cPtr = chr)
             {
                 return atFinalizeHash(atPartialStringHash(cPtr, initValue));
@@ -93,7 +92,7 @@ namespace Solvitra.Ros
         /// </summary>
         public static unsafe uint atPartialStringHash(char* str, uint initValue)
         {
-            if (str == (char*)0 || *str == 0)
+            if (str == null || *str == 0)
             {
                 Console.Write("\n If string is NULL, you're going to crash.");
                 return 0;
