@@ -310,7 +310,7 @@ namespace Solvitra.Ros
             }
             else
             {
-                return (Int64)v;
+                return v;
             }
         }
         
@@ -450,19 +450,19 @@ namespace Solvitra.Ros
                                     //if stat name is MPPLY_ set it to profile group so it doesn't get blocked by 
                                     //the csvserver because client can't find the stat when serializing global data 
                                     //during the load character sequence
-                                    stat2.Group = 0.ToString();
+                                    stat2.Group = ((int)CsvGroups.GRP_MP_0).ToString();
                                     if (stat2.Name.StartsWith("MPPLY_", StringComparison.Ordinal))
                                     {
-                                        stat2.Group = 6.ToString();
+                                        stat2.Group = ((int)CsvGroups.GRP_MP_6).ToString();
                                     }
                                     else if (stat2.Name.StartsWith("MPGEN_", StringComparison.Ordinal))
                                     {
-                                        stat2.Group = 7.ToString();
+                                        stat2.Group = ((int)CsvGroups.GRP_MP_7).ToString();
                                     }
                                 }
                                 else
                                 {
-                                    stat2.Group = 8.ToString();
+                                    stat2.Group = ((int)CsvGroups.GRP_SP_0).ToString();
                                 }
                             }
                         }
@@ -587,25 +587,25 @@ namespace Solvitra.Ros
                 List<string[]> csvData = new List<string[]>();
 
                 //Create the header data.
-                string[] headerColumns = new string[11];
-                headerColumns[(int)CsvColumn.Id]                    = ((CsvColumn)(int)CsvColumn.Id).ToString(); 
-                headerColumns[(int)CsvColumn.Name]                  = ((CsvColumn)(int)CsvColumn.Name).ToString();
-                headerColumns[(int)CsvColumn.Type]                  = ((CsvColumn)(int)CsvColumn.Type).ToString();
-                headerColumns[(int)CsvColumn.Group]                 = ((CsvColumn)(int)CsvColumn.Group).ToString();
-                headerColumns[(int)CsvColumn.Default]               = ((CsvColumn)(int)CsvColumn.Default).ToString();
-                headerColumns[(int)CsvColumn.Min]                   = ((CsvColumn)(int)CsvColumn.Min).ToString();
-                headerColumns[(int)CsvColumn.Max]                   = ((CsvColumn)(int)CsvColumn.Max).ToString();
-                headerColumns[(int)CsvColumn.MaxVelocitySeconds]    = ((CsvColumn)(int)CsvColumn.MaxVelocitySeconds).ToString();
-                headerColumns[(int)CsvColumn.MaxVelocityDelta]      = ((CsvColumn)(int)CsvColumn.MaxVelocityDelta).ToString();
-                headerColumns[(int)CsvColumn.UserData]              = ((CsvColumn)(int)CsvColumn.UserData).ToString();
-                headerColumns[(int)CsvColumn.Comment]               = ((CsvColumn)(int)CsvColumn.Comment).ToString();
+                string[] headerColumns = new string[(int)CsvColumn.COLUMN_COUNT];
+                headerColumns[(int)CsvColumn.Id]                    = CsvColumn.Id.ToString(); 
+                headerColumns[(int)CsvColumn.Name]                  = CsvColumn.Name.ToString();
+                headerColumns[(int)CsvColumn.Type]                  = CsvColumn.Type.ToString();
+                headerColumns[(int)CsvColumn.Group]                 = CsvColumn.Group.ToString();
+                headerColumns[(int)CsvColumn.Default]               = CsvColumn.Default.ToString();
+                headerColumns[(int)CsvColumn.Min]                   = CsvColumn.Min.ToString();
+                headerColumns[(int)CsvColumn.Max]                   = CsvColumn.Max.ToString();
+                headerColumns[(int)CsvColumn.MaxVelocitySeconds]    = CsvColumn.MaxVelocitySeconds.ToString();
+                headerColumns[(int)CsvColumn.MaxVelocityDelta]      = CsvColumn.MaxVelocityDelta.ToString();
+                headerColumns[(int)CsvColumn.UserData]              = CsvColumn.UserData.ToString();
+                headerColumns[(int)CsvColumn.Comment]               = CsvColumn.Comment.ToString();
                 csvData.Add(headerColumns);
 
                 //Create the data.
                 for (int i=0; i<Stats.Count; i++)
                 {
                     Stat stat                   = Stats[i];
-                    string[] dataColumns        = new string[11];
+                    string[] dataColumns        = new string[(int)CsvColumn.COLUMN_COUNT];
 
                     //catch any comments with commas and replace with semi-colon
                     stat.UserData = stat.UserData.Replace(',', ';');
@@ -616,8 +616,8 @@ namespace Solvitra.Ros
                     dataColumns[(int)CsvColumn.Type]               = stat.Type;
                     dataColumns[(int)CsvColumn.Group]              = stat.Group;
                     dataColumns[(int)CsvColumn.Default]            = stat.DefaultValue.ToString();
-                    dataColumns[(int)CsvColumn.Min]                = stat.MinValue == null ? "" : stat.MinValue.ToString();
-                    dataColumns[(int)CsvColumn.Max]                = stat.MaxValue == null ? "" : stat.MaxValue.ToString();
+                    dataColumns[(int)CsvColumn.Min]                = stat.MinValue == null ? "" : stat.MinValue;
+                    dataColumns[(int)CsvColumn.Max]                = stat.MaxValue == null ? "" : stat.MaxValue;
                     dataColumns[(int)CsvColumn.MaxVelocitySeconds] = stat.MaxVelocitySeconds;
                     dataColumns[(int)CsvColumn.MaxVelocityDelta]   = stat.MaxVelocityDelta;
                     dataColumns[(int)CsvColumn.UserData]           = stat.UserData;
