@@ -388,25 +388,25 @@ namespace Solvitra.Ros
 
                     if (profile.ToUpper().Equals("TRUE", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        Stat stat2 = new Stat();
+                        Stat profileStat = new Stat();
                         // With Multihash, the ID is the hash of Multihash seeded with the
                         // finalized hash of Name. Character stats below overwrite this ID with a
                         // hash of the prefixed name.
                         if (multiHash.Length == 0)
                         { // Not a multi-part name. Only lookup the primary name.
-                            stat2.Id = ConvertToInt64(atString.atStringHash(name, 0));
-                            stat2.Name = name;
+                            profileStat.Id = ConvertToInt64(atString.atStringHash(name, 0));
+                            profileStat.Name = name;
                         }
                         else
                         {
                             //multihash is specified in some stats.. 
                             //if no multihash is specified then the id is generated from the name.
-                            stat2.Id = ConvertToInt64(atString.atStringHash(multiHash, atString.atStringHash(name, 0)));
-                            stat2.Name = name + multiHash;
+                            profileStat.Id = ConvertToInt64(atString.atStringHash(multiHash, atString.atStringHash(name, 0)));
+                            profileStat.Name = name + multiHash;
                         }
-                        stat2.Type = StatDefinition.GetRosTypeString(type);
+                        profileStat.Type = StatDefinition.GetRosTypeString(type);
                         
-                        stat2.DefaultValue = defaultValue;
+                        profileStat.DefaultValue = defaultValue;
 
                         // For string stats, a non-"0" default is stored as the signed hash of its
                         // text.
@@ -414,29 +414,29 @@ namespace Solvitra.Ros
                         {
                             if (!defaultValue.Equals("0"))
                             {
-                                Int64 hashVal = ConvertToInt64(atString.atStringHash(stat2.DefaultValue, 0));
-                                stat2.DefaultValue = Convert.ToString(hashVal);
+                                Int64 hashVal = ConvertToInt64(atString.atStringHash(profileStat.DefaultValue, 0));
+                                profileStat.DefaultValue = Convert.ToString(hashVal);
                             }
                         }
                         else if (type.ToUpper().Equals("BOOL", StringComparison.InvariantCultureIgnoreCase))
                         {
                             // The literal default "true" becomes "1" and "false" becomes "0". Any other
                             // bool default passes through as written.
-                            stat2.DefaultValue = defaultValue.ToUpper().Equals("FALSE") ? "0" : defaultValue.ToUpper().Equals("TRUE") ? "1" : defaultValue;
+                            profileStat.DefaultValue = defaultValue.ToUpper().Equals("FALSE") ? "0" : defaultValue.ToUpper().Equals("TRUE") ? "1" : defaultValue;
                         }
 
-                        stat2.MaxVelocitySeconds = maxVelocitySeconds;
-                        stat2.MaxVelocityDelta = maxVelocityDelta;
-                        stat2.UserData = userData;
-                        stat2.Comment = comment;
-                        stat2.MinValue = "";
-                        stat2.MaxValue = "";
+                        profileStat.MaxVelocitySeconds = maxVelocitySeconds;
+                        profileStat.MaxVelocityDelta = maxVelocityDelta;
+                        profileStat.UserData = userData;
+                        profileStat.Comment = comment;
+                        profileStat.MinValue = "";
+                        profileStat.MaxValue = "";
                     
                         //check to see if group is specified
                         bool bGroupSpecified = (group != null && !group.Equals(""));
                         if (bGroupSpecified)
                         { //group is specified - so use it.
-                            stat2.Group = group;
+                            profileStat.Group = group;
                         }
                         else
                         { //group not specified.. so take a guess based upon if this is a character stat or not.
@@ -450,19 +450,19 @@ namespace Solvitra.Ros
                                     //if stat name is MPPLY_ set it to profile group so it doesn't get blocked by 
                                     //the csvserver because client can't find the stat when serializing global data 
                                     //during the load character sequence
-                                    stat2.Group = ((int)CsvGroups.GRP_MP_0).ToString();
-                                    if (stat2.Name.StartsWith("MPPLY_", StringComparison.Ordinal))
+                                    profileStat.Group = ((int)CsvGroups.GRP_MP_0).ToString();
+                                    if (profileStat.Name.StartsWith("MPPLY_", StringComparison.Ordinal))
                                     {
-                                        stat2.Group = ((int)CsvGroups.GRP_MP_6).ToString();
+                                        profileStat.Group = ((int)CsvGroups.GRP_MP_6).ToString();
                                     }
-                                    else if (stat2.Name.StartsWith("MPGEN_", StringComparison.Ordinal))
+                                    else if (profileStat.Name.StartsWith("MPGEN_", StringComparison.Ordinal))
                                     {
-                                        stat2.Group = ((int)CsvGroups.GRP_MP_7).ToString();
+                                        profileStat.Group = ((int)CsvGroups.GRP_MP_7).ToString();
                                     }
                                 }
                                 else
                                 {
-                                    stat2.Group = ((int)CsvGroups.GRP_SP_0).ToString();
+                                    profileStat.Group = ((int)CsvGroups.GRP_SP_0).ToString();
                                 }
                             }
                         }
@@ -480,50 +480,50 @@ namespace Solvitra.Ros
                             {
                                 if (!bGroupSpecified)
                                 {
-                                    stat2.Group = (ushort)CsvGroups.GRP_MP_0 + 1 + "";
+                                    profileStat.Group = (ushort)CsvGroups.GRP_MP_0 + 1 + "";
                                 }
-                                // Stat is a struct, so Add stores a copy, and reusing stat2 for
+                                // Stat is a struct, so Add stores a copy, and reusing profileStat for
                                 // the next slot does not change rows already added.
-                                stat2.Name = "MP0_" + name; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                profileStat.Name = "MP0_" + name; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 if (bUserId)
                                 {
-                                    stat2.Name = "MP0_" + name + "_NEXT"; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                    profileStat.Name = "MP0_" + name + "_NEXT"; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 }
                                 if (!bGroupSpecified)
                                 {
-                                    stat2.Group = (ushort)CsvGroups.GRP_MP_0 + 2 + "";
+                                    profileStat.Group = (ushort)CsvGroups.GRP_MP_0 + 2 + "";
                                 }
-                                stat2.Name = "MP1_" + name; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                profileStat.Name = "MP1_" + name; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 if (bUserId)
                                 {
-                                    stat2.Name = "MP1_" + name + "_NEXT"; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                    profileStat.Name = "MP1_" + name + "_NEXT"; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 }
                                 if (!bGroupSpecified)
                                 {
-                                    stat2.Group = (ushort)CsvGroups.GRP_MP_0 + 3 + "";
+                                    profileStat.Group = (ushort)CsvGroups.GRP_MP_0 + 3 + "";
                                 }
-                                stat2.Name = "MP2_" + name; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                profileStat.Name = "MP2_" + name; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 if (bUserId)
                                 {
-                                    stat2.Name = "MP2_" + name + "_NEXT"; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                    profileStat.Name = "MP2_" + name + "_NEXT"; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 }
                                 if (!bGroupSpecified)
                                 {
-                                    stat2.Group = (ushort)CsvGroups.GRP_MP_0 + 4 + "";
+                                    profileStat.Group = (ushort)CsvGroups.GRP_MP_0 + 4 + "";
                                 }
-                                stat2.Name = "MP3_" + name; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                profileStat.Name = "MP3_" + name; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 if (bUserId)
                                 {
-                                    stat2.Name = "MP3_" + name + "_NEXT"; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                    profileStat.Name = "MP3_" + name + "_NEXT"; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 }
                                 if (!bGroupSpecified)
                                 {
-                                    stat2.Group = (ushort)CsvGroups.GRP_MP_0 + 5 + "";
+                                    profileStat.Group = (ushort)CsvGroups.GRP_MP_0 + 5 + "";
                                 }
-                                stat2.Name = "MP4_" + name; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                profileStat.Name = "MP4_" + name; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 if (bUserId)
                                 {
-                                    stat2.Name = "MP4_" + name + "_NEXT"; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                    profileStat.Name = "MP4_" + name + "_NEXT"; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 }
                             }
                             //  SPx for Single Player Characters.
@@ -531,37 +531,37 @@ namespace Solvitra.Ros
                             {
                                 if (!bGroupSpecified)
                                 {
-                                    stat2.Group = (ushort)CsvGroups.GRP_SP_0 + 1 + "";
+                                    profileStat.Group = (ushort)CsvGroups.GRP_SP_0 + 1 + "";
                                 }
-                                stat2.Name = "SP0_" + name; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                profileStat.Name = "SP0_" + name; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 if (bUserId)
                                 {
-                                    stat2.Name = "SP0_" + name + "_NEXT"; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                    profileStat.Name = "SP0_" + name + "_NEXT"; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 }
                                 if (!bGroupSpecified)
                                 {
-                                    stat2.Group = (ushort)CsvGroups.GRP_SP_0 + 2 + "";
+                                    profileStat.Group = (ushort)CsvGroups.GRP_SP_0 + 2 + "";
                                 }
-                                stat2.Name = "SP1_" + name; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                profileStat.Name = "SP1_" + name; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 if (bUserId)
                                 {
-                                    stat2.Name = "SP1_" + name + "_NEXT"; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                    profileStat.Name = "SP1_" + name + "_NEXT"; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 }
                                 if (!bGroupSpecified)
                                 {
-                                    stat2.Group = (ushort)CsvGroups.GRP_SP_0 + 3 + "";
+                                    profileStat.Group = (ushort)CsvGroups.GRP_SP_0 + 3 + "";
                                 }
-                                stat2.Name = "SP2_" + name; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                profileStat.Name = "SP2_" + name; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 if (bUserId)
                                 {
-                                    stat2.Name = "SP2_" + name + "_NEXT"; stat2.Id = ConvertToInt64(atString.atStringHash(stat2.Name, 0)); Stats.Add(stat2);
+                                    profileStat.Name = "SP2_" + name + "_NEXT"; profileStat.Id = ConvertToInt64(atString.atStringHash(profileStat.Name, 0)); Stats.Add(profileStat);
                                 }
                             }
                         }
                         else
                         {
                             // This path keeps the ID computed from Name or Multihash.
-                            Stats.Add(stat2);
+                            Stats.Add(profileStat);
                         }
                     }//was a profile stat
                 }//loop over <stat> elements.
