@@ -47,9 +47,9 @@ namespace Stats_Uploader
                     }
                     
                     //open file
-                    FileInfo t = new FileInfo(args[2].ToString());
+                    FileInfo outputFile = new FileInfo(args[2].ToString());
                     // CreateText overwrites any existing output file.
-                    using StreamWriter writer = t.CreateText();
+                    using StreamWriter writer = outputFile.CreateText();
 
                     //write the csv file with processed information
                     if (!stats.WriteToCsv(writer))
